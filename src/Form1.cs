@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using System.Net;
 using System.IO;
 using System.ComponentModel;
+using System.Configuration;
 
 namespace Update
 {
@@ -36,7 +37,7 @@ namespace Update
             }
 
             WebClient web = new WebClient();
-            web.DownloadStringAsync(new Uri("https://raw.githubusercontent.com/norsarex/Update/main/Version"));
+            web.DownloadStringAsync(new Uri(ConfigurationManager.AppSettings["UpdateServer"] + "Version"));
             web.DownloadStringCompleted += (s,a) =>
             {
                 if (CME_Version != a.Result.Remove(a.Result.Length - 1))
@@ -69,7 +70,7 @@ namespace Update
 
             //downloading
             WebClient fileload = new WebClient();
-            fileload.DownloadFileAsync(new Uri("https://raw.githubusercontent.com/norsarex/Update/main/Update.exe"),
+            fileload.DownloadFileAsync(new Uri(ConfigurationManager.AppSettings["UpdateServer"] + "Update.exe"),
                 file_path + @"CME_new.exe");
             fileload.DownloadFileCompleted += (s, a) =>
             {
@@ -92,7 +93,7 @@ namespace Update
         {
             return await Task.Run(() =>
             {
-                var req = WebRequest.Create(new Uri("http://google.com"));
+                var req = WebRequest.Create(new Uri(ConfigurationManager.AppSettings["ConnectionCheck"]));
                 try
                 {
                     using (var response = (HttpWebResponse)req.GetResponse())

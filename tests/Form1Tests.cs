@@ -1,0 +1,84 @@
+using System;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using Xunit;
+
+namespace Update.Tests
+{
+    public class Form1Tests
+    {
+        #region Checking updates
+        [Fact]
+        public void NothingListening_SaysNoConnection()
+        {
+            Assert.Equal("Нет подключения к интернету.", PressButton(DialogResult.OK, () => true));
+        }
+
+        [Fact]
+        public void SameVersion_SaysUpToDate()
+        {
+            using (Serve("1.0.1\n", new byte[0]))
+                Assert.Equal("У вас самая свежая версия", PressButton(DialogResult.OK, () => true));
+        }
+        #endregion
+
+        #region Helpers
+        /// <summary>
+        /// Run Form1, press its button, answer the message box and return its text
+        /// </summary>
+        private static string PressButton(DialogResult answer, Func<bool> done)
+        {
+            var form = new Form1();
+            var timer = new Timer { Interval = 100 };
+            string text = null;
+            int ticks = 0;
+            timer.Tick += (s, e) =>
+            {
+                if (++ticks == 1)
+                {
+                    ((Button)form.Controls["button1"]).PerformClick();
+                    return;
+                }
+                var last = Application.OpenForms[Application.OpenForms.Count - 1];
+                if (last != form)
+                {
+                    text = (string)last.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(last);
+                    last.DialogResult = answer;
+                }
+                else if ((text != null && done()) || ticks > 150)
+                    form.Close();
+            };
+            timer.Start();
+            Application.Run(form);
+            timer.Dispose();
+            return text;
+        }
+
+        /// <summary>
+        /// Answer at the configured update server: the build for Update.exe, the version for anything else
+        /// </summary>
+        private static HttpListener Serve(string version, byte[] build)
+        {
+            var listener = new HttpListener();
+            listener.Prefixes.Add(ConfigurationManager.AppSettings["UpdateServer"]);
+            listener.Start();
+            Task.Run(() =>
+            {
+                while (listener.IsListening)
+                {
+                    var context = listener.GetContext();
+                    var body = context.Request.Url.AbsolutePath.EndsWith("/Update.exe") ? build : Encoding.UTF8.GetBytes(version);
+                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    context.Response.Close();
+                }
+            });
+            return listener;
+        }
+        #endregion
+    }
+}
