@@ -25,6 +25,29 @@ namespace Update.Tests
             using (Serve("1.0.1\n", new byte[0]))
                 Assert.Equal("У вас самая свежая версия", PressButton(DialogResult.OK, () => true));
         }
+
+        [Fact]
+        public void NewerVersion_OffersBuild_AndInstallsOnYes()
+        {
+            var build = new byte[] { 77, 90, 0, 1, 2 };
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
+            var program = Path.Combine(folder, "Context Menu Editor.exe");
+            var current = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = folder;
+            try
+            {
+                using (Serve("1.0.12\n", build))
+                    Assert.Equal("Доступно обновление 1.0 (build 12). " + Environment.NewLine + "Обновляемся?",
+                        PressButton(DialogResult.Yes, () => File.Exists(program)));
+                Assert.Equal(build, File.ReadAllBytes(program));
+                Assert.False(File.Exists(Path.Combine(folder, "CME_new.exe")));
+            }
+            finally
+            {
+                Environment.CurrentDirectory = current;
+                Directory.Delete(folder, true);
+            }
+        }
         #endregion
 
         #region Helpers
