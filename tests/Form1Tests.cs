@@ -51,9 +51,6 @@ namespace Update.Tests
         #endregion
 
         #region Helpers
-        /// <summary>
-        /// Run Form1, press its button, answer the message box and return its text
-        /// </summary>
         private static string PressButton(DialogResult answer, Func<bool> done)
         {
             var form = new Form1();
@@ -82,9 +79,6 @@ namespace Update.Tests
             return text;
         }
 
-        /// <summary>
-        /// Answer at the configured update server: the build for Update.exe, the version for anything else
-        /// </summary>
         private static HttpListener Serve(string version, byte[] build)
         {
             var listener = new HttpListener();
