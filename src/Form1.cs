@@ -40,7 +40,9 @@ namespace Update
             web.DownloadStringAsync(new Uri(ConfigurationManager.AppSettings["UpdateServer"] + "Version"));
             web.DownloadStringCompleted += (s,a) =>
             {
-                if (CME_Version != a.Result.Remove(a.Result.Length - 1))
+                if (a.Error != null)
+                    _ = MessageBox.Show("Нет подключения к интернету.", "Context Menu Editor", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                else if (CME_Version != a.Result.Remove(a.Result.Length - 1))
                 {
                     var SplitResult = a.Result.Split('.');
                     var Version = SplitResult[0] + "." + SplitResult[1];
@@ -75,7 +77,7 @@ namespace Update
             fileload.DownloadFileCompleted += (s, a) =>
             {
                 //replace an old version to a new
-                if (File.Exists(file_path + @"CME_new.exe"))
+                if (a.Error == null && File.Exists(file_path + @"CME_new.exe"))
                 {
                     if (File.Exists(file_path + @"Context Menu Editor.exe"))
                         File.Delete(file_path + @"Context Menu Editor.exe");

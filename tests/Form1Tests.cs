@@ -14,9 +14,11 @@ namespace Update.Tests
     {
         #region Checking updates
         [Fact]
-        public void NothingListening_SaysNoConnection()
+        public void NothingListeningOrNoVersion_SaysNoConnection()
         {
             Assert.Equal("Нет подключения к интернету.", PressButton(DialogResult.OK, () => true));
+            using (Serve(null, new byte[0]))
+                Assert.Equal("Нет подключения к интернету.", PressButton(DialogResult.OK, () => true));
         }
 
         [Fact]
@@ -27,20 +29,26 @@ namespace Update.Tests
         }
 
         [Fact]
-        public void NewerVersion_OffersBuild_AndInstallsOnYes()
+        public void NewerVersion_OffersBuild_AndInstallsOnYesOnceDownloaded()
         {
             var build = new byte[] { 77, 90, 0, 1, 2 };
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Path.GetRandomFileName())).FullName;
             var program = Path.Combine(folder, "Context Menu Editor.exe");
+            var download = Path.Combine(folder, "CME_new.exe");
             var current = Environment.CurrentDirectory;
             Environment.CurrentDirectory = folder;
             try
             {
+                File.WriteAllBytes(program, new byte[] { 1 });
+                var polls = 0;
+                using (Serve("1.0.12\n", null))
+                    PressButton(DialogResult.Yes, () => File.Exists(download) && ++polls > 10);
+                Assert.Equal(new byte[] { 1 }, File.ReadAllBytes(program));
                 using (Serve("1.0.12\n", build))
                     Assert.Equal("Доступно обновление 1.0 (build 12). " + Environment.NewLine + "Обновляемся?",
-                        PressButton(DialogResult.Yes, () => File.Exists(program)));
+                        PressButton(DialogResult.Yes, () => !File.Exists(download)));
                 Assert.Equal(build, File.ReadAllBytes(program));
-                Assert.False(File.Exists(Path.Combine(folder, "CME_new.exe")));
+                Assert.False(File.Exists(download));
             }
             finally
             {
@@ -89,8 +97,12 @@ namespace Update.Tests
                 while (listener.IsListening)
                 {
                     var context = listener.GetContext();
-                    var body = context.Request.Url.AbsolutePath.EndsWith("/Update.exe") ? build : Encoding.UTF8.GetBytes(version);
-                    context.Response.OutputStream.Write(body, 0, body.Length);
+                    var path = context.Request.Url.AbsolutePath;
+                    var body = path.EndsWith("/Update.exe") ? build : version == null && path.EndsWith("/Version") ? null : Encoding.UTF8.GetBytes(version ?? "");
+                    if (body == null)
+                        context.Response.StatusCode = 404;
+                    else
+                        context.Response.OutputStream.Write(body, 0, body.Length);
                     context.Response.Close();
                 }
             });
