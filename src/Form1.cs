@@ -40,6 +40,7 @@ namespace Update
             web.DownloadStringAsync(new Uri(ConfigurationManager.AppSettings["UpdateServer"] + "Version"));
             web.DownloadStringCompleted += (s,a) =>
             {
+                web.Dispose();
                 if (a.Error != null)
                     _ = MessageBox.Show("Нет подключения к интернету.", "Context Menu Editor", MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 else if (CME_Version != a.Result.Remove(a.Result.Length - 1))
@@ -76,6 +77,7 @@ namespace Update
                 file_path + @"CME_new.exe");
             fileload.DownloadFileCompleted += (s, a) =>
             {
+                fileload.Dispose();
                 //replace an old version to a new
                 if (a.Error == null && File.Exists(file_path + @"CME_new.exe"))
                 {
