@@ -100,7 +100,7 @@ namespace Update
                 var req = WebRequest.Create(new Uri(ConfigurationManager.AppSettings["ConnectionCheck"]));
                 try
                 {
-                    using (var response = (HttpWebResponse)req.GetResponse())
+                    using (var response = req.GetResponse())
                         using (var reader = new StreamReader(response.GetResponseStream()))
                             reader.ReadToEnd();
                     return true;
