@@ -47,7 +47,7 @@ namespace Update
                 {
                     var SplitResult = a.Result.Split('.');
                     var Version = SplitResult[0] + "." + SplitResult[1];
-                    var Build = SplitResult[2].Remove(SplitResult[2].Length - 1) ?? "";
+                    var Build = SplitResult[2].Remove(SplitResult[2].Length - 1);
 
                     DialogResult DlgResult = MessageBox.Show("Доступно обновление " + Version + " (build " + Build +
                         "). " + Environment.NewLine + "Обновляемся?", "Context Menu Editor",
